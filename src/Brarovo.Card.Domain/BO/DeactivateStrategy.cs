@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using Brarovo.Card.Domain.BO.DB;
+using Brarovo.Card.Domain.Config;
+using Brarovo.Card.Domain.DAL;
+using Brarovo.Card.Domain.Exceptions;
+using Brarovo.Card.Common;
+using JetBrains.Annotations;
+
+namespace Brarovo.Card.Domain.BO
+{
+    public class DeactivateStrategy : ChangeActivityStatusStrategy
+    {
+        [NotNull]
+        public override String GetCode()
+        {
+            return "DeactivateStrategy";
+        }
+
+        protected override ActivityStatus GetNewStatus()
+        {
+            return ActivityStatus.Inactive;
+        }
+
+        protected override ActivityStatus GetAbortStatus()
+        {
+            return ActivityStatus.Active;
+        }
+
+        protected override ICollection<ActivityStatus> GetTransitionAllowedStatuses()
+        {
+            return new[] { ActivityStatus.Active };
+        }
+
+        protected override ICollection<ActivityStatus> GetAbortAllowedStatuses()
+        {
+            return new[] {ActivityStatus.Inactive};
+        }
+
+        protected override void Aborted(Accessor accessor)
+        {
+            accessor.WhenActivated = DateTime.Now;
+        }
+
+        protected override void StatusChanged(Accessor accessor,ServiceRequestTransaction transaction)
+        {
+            accessor.WhenDeactivated = transaction.Time;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Brarovo.Card.Domain.BO.Events
+{
+	public enum EventSeverity
+	{
+		Low,
+		Medium,
+		High,
+		Critical
+	}
+}

@@ -1,0 +1,5 @@
+namespace Brarovo.Card.Domain.Reporting.ExternalRequests
+{
+    public class ExternalRequestsReport : BasePeriodReport<ExternalRequestItem>
+	{}
+}
