@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Brarovo.Card.Domain.BO.DB;
-using Brarovo.Card.Domain.Config;
 using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Common;

@@ -1,6 +1,5 @@
 using System;
 using Brarovo.Card.Domain.BO.DB;
-using Brarovo.Card.Domain.Config;
 using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Common;

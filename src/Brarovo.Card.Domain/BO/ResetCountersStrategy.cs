@@ -1,7 +1,6 @@
 using System;
 using Common.Logging;
 using Brarovo.Card.Domain.BO.DB;
-using Brarovo.Card.Domain.Config;
 using Brarovo.Card.Domain.DAL;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Common;

@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Brarovo.Card.Common.ExceptionHandling;
-using Brarovo.Card.Common.ExceptionHandling.Context;
-using Brarovo.Card.Common.ExceptionHandling.LogProviders;
-using Brarovo.Card.Common.ReportBuilder;
 using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Common;
 

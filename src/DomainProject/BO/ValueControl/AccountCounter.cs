@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Brarovo.Card.Common;
-using Brarovo.Card.Common.ExceptionHandling;
-using Brarovo.Card.Common.Notification;
-using Brarovo.Card.Common.ReportBuilder;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Domain.BO.DB;
-using Brarovo.Card.Common.ExceptionHandling.LogProviders;
 
 namespace Brarovo.Card.Domain.BO
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 
 using Brarovo.Card.Common;
-using Brarovo.Card.Common.ExceptionHandling;
-using Brarovo.Card.Common.ExceptionHandling.LogProviders;
 using Brarovo.Card.Domain.Exceptions;
 
 namespace Brarovo.Card.Domain.BO

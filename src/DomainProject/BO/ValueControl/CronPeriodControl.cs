@@ -1,6 +1,5 @@
 using System;
 using Quartz;
-using Brarovo.Card.Common.ExceptionHandling.LogProviders;
 using Brarovo.Card.Domain.Exceptions;
 using Brarovo.Card.Domain.BO.DB;
 
@@ -47,7 +46,7 @@ namespace Brarovo.Card.Domain.BO
         IsActive = false;
         return;
       }
-      ExpireDate = nextFireTimeUtc.Value.ToLocalTime();
+      ExpireDate = nextFireTimeUtc.Value.LocalDateTime;
     }
 
     protected override DateTime GetInitTime()
@@ -56,7 +55,7 @@ namespace Brarovo.Card.Domain.BO
       var time = cron.GetTimeBefore(DateTime.Now);
       if (time.HasValue)
       {
-        return time.Value;
+        return time.Value.LocalDateTime;
       }
       return base.GetInitTime();
     }

@@ -1,5 +1,4 @@
 using Brarovo.Card.Domain.BO.DB;
-using Brarovo.Card.Domain.BO.Marketing;
 using System;
 
 namespace Brarovo.Card.Domain.BO

@@ -1,0 +1,8 @@
+using Brarovo.Card.Domain.BO;
+
+namespace Brarovo.Card.Domain.DAL
+{
+    public interface IScheduledTaskRepository : IRepository<ScheduledTask>
+    {
+    }
+}
