@@ -8,7 +8,7 @@ namespace Brarovo.Card.Domain.BO.Events {
         private static readonly ILog LOG = LogManager.GetLogger(typeof(EntitiesManager));
 
 
-        protected virtual EntitiesManager EntitiesManager { get; set; }
+        public virtual EntitiesManager EntitiesManager { protected get; set; }
 
         public virtual void FireAuthorizationSuccess(Organization organization, Accessor accessor) {
             var e = new Event(EventType.CARD_AUTHORIZATION) {

@@ -11,7 +11,7 @@ namespace Brarovo.Card.Domain.DAL
 
         #region Access
 
-        protected virtual IRepositoryFactory RepositoryFactory { get; set; }
+        public virtual IRepositoryFactory RepositoryFactory { protected get; set; }
 
         #endregion
 

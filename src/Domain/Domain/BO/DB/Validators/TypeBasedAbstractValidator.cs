@@ -31,7 +31,7 @@ namespace Brarovo.Card.Domain.BO.DB.Validators
         /// <returns>Список предупреждений о нарушениях, который может принимать значение null, если все проверки прошли успешно</returns>
         protected abstract IList<string> ValidateSpecific(T entity);
 
-        protected EntitiesManager EntitiesManager { get; set; }
-        protected IRepositoryFactory Repositories { get; set; }
+        public virtual EntitiesManager EntitiesManager { protected get; set; }
+        public virtual IRepositoryFactory Repositories { protected get; set; }
     }
 }
