@@ -2,6 +2,8 @@ using System;
 using Brarovo.Card.Domain.BO;
 using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Domain.DAL;
+using Brarovo.Card.Domain.Exceptions;
+using Xunit;
 
 namespace Brarovo.Card.Domain.Tests
 {
@@ -40,6 +42,29 @@ namespace Brarovo.Card.Domain.Tests
         {
             Manager.SessionManager.CloseSession();
             return Call(() => Manager.GetById<T>(entity.Id));
+        }
+
+        /// <summary>
+        /// Помечает сущность удаленной; возвращает сообщение отказа или null, если она удалена
+        /// </summary>
+        public static string Delete<T>(T entity) where T : class, IEntity
+        {
+            try
+            {
+                Run(() => Manager.GetById<T>(entity.Id).MarkDeleted(true));
+            }
+            catch (BusinessProcessException e)
+            {
+                return e.UserMessage;
+            }
+            Assert.True(Reload(entity).IsDeleted);
+            return null;
+        }
+
+        public static T Saved<T>(T entity) where T : class, IEntity
+        {
+            Run(entity.SaveOrUpdate);
+            return entity;
         }
 
         /// <summary>
