@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Brarovo.Card.Domain.BO;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace Brarovo.Card.Domain.Tests
 
         public readonly AccountType Type;
         public readonly Organization Organization;
-        public readonly AccessorGroup Group;
+        public AccessorGroup Group;
         public readonly CardAccessor Card;
 
         public Build(decimal organizationBalance = 1000, decimal cardBalance = 0, decimal? min = null)
@@ -52,7 +53,7 @@ namespace Brarovo.Card.Domain.Tests
 
         public static decimal Balance(Accountable participant, AccountType type)
         {
-            return participant.GetActiveAccount(type).GetActiveCounters()[0].CounterValue;
+            return participant.GetActiveAccount(type).GetActiveCounters().Single(counter => counter.Code == Counter).CounterValue;
         }
 
         public decimal OrganizationBalance { get { return Balance(Organization, Type); } }

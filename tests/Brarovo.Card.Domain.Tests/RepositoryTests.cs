@@ -49,13 +49,16 @@ namespace Brarovo.Card.Domain.Tests
         {
             var build = new Build();
             var service = Db.Save(build, new TransferStrategy());
-            var cards = Enumerable.Range(0, 5).Select(i => Card(build)).ToList();
+            var cards = Enumerable.Range(0, 4).Select(i => Card(build)).Concat(new[] { build.Card }).ToList();
             Db.Saved(new ScheduledTask(service, build.Group, null, IntervalType.Day));
+            Func<string, string> listedCards = refusal => refusal.Split(new[] { "Существуют карты данного типа:" }, StringSplitOptions.None)[1];
+            Assert.DoesNotContain("...", listedCards(Db.Delete(build.Group)));
+            cards.Add(Card(build));
 
             var message = Db.Delete(build.Group);
             Assert.Contains("Тип карты используется в следующих операциях:" + Environment.NewLine + service.Name, message);
-            var listed = message.Split(new[] { "Существуют карты данного типа:" }, StringSplitOptions.None)[1];
-            Assert.Equal(5, cards.Concat(new[] { build.Card }).Count(card => listed.Contains(card.DisplayableName)));
+            var listed = listedCards(message);
+            Assert.Equal(5, cards.Count(card => listed.Contains(card.DisplayableName)));
             Assert.Contains(Environment.NewLine + "..." + Environment.NewLine, listed);
             Assert.Contains("Тип карты указан в расписании.", message);
 

@@ -193,7 +193,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new BusinessProcessException(
                     String.Format("Account type for {0} not found.", organization),
-                    String.Format("Для организации {0} не задан тип счета.", organization == null ? null : organization.DisplayableName));
+                    String.Format("Для участника {0} не задан тип счета.", organization == null ? null : organization.DisplayableName));
             }
             return organization.GetActiveAccount(type);
         }
@@ -209,7 +209,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new BusinessProcessException(
                     String.Format("Account type for {0} not found.", accessor),
-                    String.Format("Для карты {0} не задан тип счета.", accessor == null ? null : accessor.DisplayableName));
+                    String.Format("Для участника {0} не задан тип счета.", accessor == null ? null : accessor.DisplayableName));
             }
             return accessor.GetActiveAccount(type);
         }
@@ -239,7 +239,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new BusinessProcessException(
                     String.Format("Accessor {0} is not active.", accessor),
-                    String.Format("Карта {0} не активна.", accessor.DisplayableName));
+                    String.Format("{0} не активна.", accessor.DisplayableName));
             }
         }
 

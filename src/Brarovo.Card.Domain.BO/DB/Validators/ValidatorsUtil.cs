@@ -15,7 +15,7 @@ namespace Brarovo.Card.Domain.BO.DB.Validators
             for (int i = 0; i < references.Count; i++)
             {
                 stringBuilder.AppendLine().Append(references[i]);
-                if (i >= MAX_OTPUT_SIZE - 1) {
+                if (i >= MAX_OTPUT_SIZE - 1 && i < references.Count - 1) {
                     stringBuilder.AppendLine().Append("...");
                     break;
                 }
