@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Brarovo.Card.Domain.BO;
 using Brarovo.Card.Domain.BO.DB;
 using Brarovo.Card.Domain.DAL;
@@ -41,11 +42,15 @@ namespace Brarovo.Card.Domain.Tests
             Assert.Equal(ServerInstanceStatus.Normal, Manager.InstanceStatus);
             Assert.Equal(-1, Manager.ImportedRevision);
 
-            Manager.UpdateInstanceName("Касса 1");
+            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Banned, "Долг по лицензии");
             Manager.UpdateReplicationDisabledFlag(true);
             var saved = Db.Reload(instance);
             Assert.Equal("Касса 1", saved.InstanceName);
+            Assert.Equal(ServerInstanceStatus.Banned, saved.Status);
+            Assert.Equal("Долг по лицензии", saved.BanReason);
             Assert.True(saved.ReplicationDisabled);
+            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Normal, null);
+            Assert.Equal(ServerInstanceStatus.Normal, Db.Reload(instance).Status);
             Assert.Equal("Касса 1", Db.Call(() => Manager.GetById<RegisteredServer>(instance.InstanceId)).InstanceName);
             Manager.UpdateReplicationDisabledFlag(false);
         }
@@ -85,6 +90,37 @@ namespace Brarovo.Card.Domain.Tests
             Assert.Equal(revision, Db.Reload(type).Revision);
             Assert.Contains(Db.Call(() => Manager.GetByRevision<CounterType>(revision - 1)), saved => saved.Id == type.Id);
             Assert.DoesNotContain(type.Id, Db.Call(() => Manager.GetIdsByRevision<CounterType>(revision)).Keys);
+        }
+
+        [Fact]
+        public void MinUnsavedRevisionIsTheOldestOpenTransactionAndImportTakesNoNewRevision()
+        {
+            long outer = 0, inner = 0, min = 0;
+            Db.Run(() =>
+            {
+                outer = EntitiesUpdateContext.Instance.Revision;
+                var other = new Thread(() => Db.Run(() =>
+                {
+                    inner = EntitiesUpdateContext.Instance.Revision;
+                    min = EntitiesUpdateContext.Instance.GetMinUnsavedRevision();
+                }));
+                other.Start();
+                other.Join();
+            });
+            Assert.True(inner > outer);
+            Assert.Equal(outer, min);
+            Assert.Equal(outer, EntitiesUpdateContext.Instance.GetMinUnsavedRevision());
+
+            EntitiesUpdateContext.Instance.BeginImport();
+            try
+            {
+                Assert.Equal(outer, Db.Call(() => EntitiesUpdateContext.Instance.Revision));
+            }
+            finally
+            {
+                EntitiesUpdateContext.Instance.Clear();
+            }
+            Assert.Throws<BusinessProcessException>(() => EntitiesUpdateContext.Init(0));
         }
 
         [Fact]

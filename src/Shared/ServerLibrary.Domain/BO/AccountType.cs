@@ -26,7 +26,7 @@ namespace Brarovo.Card.Domain.BO
         public AccountType(string name, ActivityStatus activity)
             : this()
         {
-            this.name = name;
+            Name = name;
             this.activity = activity;
         }
 
