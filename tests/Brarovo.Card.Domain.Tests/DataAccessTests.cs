@@ -42,12 +42,12 @@ namespace Brarovo.Card.Domain.Tests
             Assert.Equal(ServerInstanceStatus.Normal, Manager.InstanceStatus);
             Assert.Equal(-1, Manager.ImportedRevision);
 
-            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Banned, "Долг по лицензии");
+            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Banned, "Нарушение регламента");
             Manager.UpdateReplicationDisabledFlag(true);
             var saved = Db.Reload(instance);
             Assert.Equal("Касса 1", saved.InstanceName);
             Assert.Equal(ServerInstanceStatus.Banned, saved.Status);
-            Assert.Equal("Долг по лицензии", saved.BanReason);
+            Assert.Equal("Нарушение регламента", saved.BanReason);
             Assert.True(saved.ReplicationDisabled);
             Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Normal, null);
             Assert.Equal(ServerInstanceStatus.Normal, Db.Reload(instance).Status);

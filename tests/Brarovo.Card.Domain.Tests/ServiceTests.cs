@@ -120,12 +120,16 @@ namespace Brarovo.Card.Domain.Tests
             Assert.Equal(ActivityStatus.Active, card.Activity);
             Assert.Equal(DateTime.Today.AddDays(13), card.DeactivationDate);
 
-            var blockId = Guid.NewGuid();
-            Use(block, build.Card, build.Organization, 0, blockId);
+            Use(block, build.Card, build.Organization, 0);
             Assert.Equal(ActivityStatus.Deactivated, Db.Reload(build.Card).Activity);
             Assert.NotNull(Db.Reload(build.Card).WhenBlocked);
             Assert.Throws<BusinessProcessException>(() => Use(pay, build.Card, build.Organization, 1));
+            Use(unblock, build.Card, build.Organization, 0);
+            Assert.Equal(ActivityStatus.Active, Db.Reload(build.Card).Activity);
+            Assert.NotNull(Db.Reload(build.Card).WhenUnBlocked);
 
+            var blockId = Guid.NewGuid();
+            Use(block, build.Card, build.Organization, 0, blockId);
             var blockRequest = Request(blockId);
             Db.Run(() => Db.Manager.GetById<ServiceRequest>(blockRequest.Id).Abort());
             Assert.Equal(ActivityStatus.Active, Db.Reload(build.Card).Activity);
@@ -133,8 +137,6 @@ namespace Brarovo.Card.Domain.Tests
             var second = Assert.Throws<BusinessProcessException>(() => Db.Run(() => Db.Manager.GetById<ServiceRequest>(blockRequest.Id).Abort()));
             Assert.Contains("уже отменен", second.UserMessage);
 
-            var wrong = Assert.Throws<BusinessProcessException>(() => Use(unblock, build.Card, build.Organization, 0));
-            Assert.Contains("Невозможно изменить статус карты с Активирована на Активирована", wrong.UserMessage);
             Use(deactivate, build.Card, build.Organization, 0);
             Assert.Equal(ActivityStatus.Inactive, Db.Reload(build.Card).Activity);
         }
