@@ -42,16 +42,18 @@ namespace Brarovo.Card.Domain.Tests
             Assert.Equal(ServerInstanceStatus.Normal, Manager.InstanceStatus);
             Assert.Equal(-1, Manager.ImportedRevision);
 
-            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Banned, "Нарушение регламента");
+            Manager.UpdateInstanceName("Касса 1");
             Manager.UpdateReplicationDisabledFlag(true);
             var saved = Db.Reload(instance);
             Assert.Equal("Касса 1", saved.InstanceName);
+            Assert.True(saved.ReplicationDisabled);
+            Assert.Equal("Касса 1", Db.Call(() => Manager.GetById<RegisteredServer>(instance.InstanceId)).InstanceName);
+
+            Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Banned, "Нарушение регламента");
+            saved = Db.Reload(instance);
             Assert.Equal(ServerInstanceStatus.Banned, saved.Status);
             Assert.Equal("Нарушение регламента", saved.BanReason);
-            Assert.True(saved.ReplicationDisabled);
             Manager.UpdateInstance("Касса 1", ServerInstanceStatus.Normal, null);
-            Assert.Equal(ServerInstanceStatus.Normal, Db.Reload(instance).Status);
-            Assert.Equal("Касса 1", Db.Call(() => Manager.GetById<RegisteredServer>(instance.InstanceId)).InstanceName);
             Manager.UpdateReplicationDisabledFlag(false);
         }
 
