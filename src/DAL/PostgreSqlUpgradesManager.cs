@@ -87,7 +87,10 @@ namespace Brarovo.Card.Domain.DAL
             {
                 command.CommandText = query;
                 command.Parameters.AddWithValue("table", table.ToLowerInvariant());
-                command.Parameters.AddWithValue("column", (object) (column ?? "").ToLowerInvariant());
+                if (column != null)
+                {
+                    command.Parameters.AddWithValue("column", column.ToLowerInvariant());
+                }
                 return Convert.ToInt64(command.ExecuteScalar());
             }
         }

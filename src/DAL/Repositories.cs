@@ -29,7 +29,7 @@ namespace Brarovo.Card.Domain.DAL
             foreach (var property in parameters.GetType().GetProperties())
             {
                 var value = property.GetValue(parameters);
-                if (value is System.Collections.ICollection && !(value is string))
+                if (value is System.Collections.ICollection)
                 {
                     query.SetParameterList(property.Name, (System.Collections.IEnumerable) value);
                 }
