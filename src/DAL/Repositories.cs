@@ -97,8 +97,7 @@ namespace Brarovo.Card.Domain.DAL
 
         protected virtual bool IsInActiveScheduledTasks(string property, object entity)
         {
-            return Count(Session.CreateCriteria<ScheduledTask>().Add(Restrictions.Eq("IsDeleted", false))
-                .Add(Restrictions.Eq(property, entity))) > 0;
+            return Count(Criteria(typeof (ScheduledTask), false).Add(Restrictions.Eq(property, entity))) > 0;
         }
 
         protected virtual IList<TEntity> GetByNames<TEntity>(ICollection<string> names) where TEntity : class
@@ -107,8 +106,7 @@ namespace Brarovo.Card.Domain.DAL
             {
                 return new List<TEntity>();
             }
-            return Session.CreateCriteria<TEntity>().Add(Restrictions.Eq("IsDeleted", false))
-                .Add(Restrictions.In("Name", names.ToArray())).List<TEntity>();
+            return Criteria(typeof (TEntity), false).Add(Restrictions.In("Name", names.ToArray())).List<TEntity>();
         }
     }
 
