@@ -6,7 +6,8 @@ using Brarovo.Card.Domain.BO.DB;
 namespace Brarovo.Card.Domain.DAL
 {
     /// <summary>
-    /// Репозитории NHibernate: свои для сущностей со своими запросами, общий - для любого другого типа
+    /// Репозитории NHibernate: свои для сущностей со своими запросами, общий - для любого другого типа;
+    /// вызов вне транзакции выполняется в своей транзакции
     /// </summary>
     public class RepositoryFactory : IRepositoryFactory
     {
@@ -16,18 +17,18 @@ namespace Brarovo.Card.Domain.DAL
         public RepositoryFactory(SessionManager sessionManager)
         {
             this.sessionManager = sessionManager;
-            CardAccessor = Register(new CardAccessorRepository(sessionManager));
-            Service = Register(new ServiceRepository(sessionManager));
-            ServiceRequest = Register(new ServiceRequestRepository(sessionManager));
-            ExternalServiceRequest = Register(new ExternalServiceRequestRepository(sessionManager));
-            Organization = Register(new OrganizationRepository(sessionManager));
-            AccessorGroup = Register(new AccessorGroupRepository(sessionManager));
-            AccountType = Register(new AccountTypeRepository(sessionManager));
-            Client = Register(new ClientRepository(sessionManager));
-            RegisteredServer = Register(new RegisteredServerRepository(sessionManager));
-            CounterType = Register(new CounterTypeRepository(sessionManager));
-            ScheduledTask = Register(new ScheduledTaskRepository(sessionManager));
-            Accessor = Register(new AccessorRepository(sessionManager));
+            CardAccessor = Register<ICardAccessorRepository>(new CardAccessorRepository(sessionManager));
+            Service = Register<IServiceRepository>(new ServiceRepository(sessionManager));
+            ServiceRequest = Register<IServiceRequestRepository>(new ServiceRequestRepository(sessionManager));
+            ExternalServiceRequest = Register<IExternalServiceRequestRepository>(new ExternalServiceRequestRepository(sessionManager));
+            Organization = Register<IOrganizationRepository>(new OrganizationRepository(sessionManager));
+            AccessorGroup = Register<IAccessorGroupRepository>(new AccessorGroupRepository(sessionManager));
+            AccountType = Register<IAccountTypeRepository>(new AccountTypeRepository(sessionManager));
+            Client = Register<IClientRepository>(new ClientRepository(sessionManager));
+            RegisteredServer = Register<IRegisteredServerRepository>(new RegisteredServerRepository(sessionManager));
+            CounterType = Register<ICounterTypeRepository>(new CounterTypeRepository(sessionManager));
+            ScheduledTask = Register<IScheduledTaskRepository>(new ScheduledTaskRepository(sessionManager));
+            Accessor = Register<IAccessorRepository>(new AccessorRepository(sessionManager));
         }
 
         public virtual ICardAccessorRepository CardAccessor { get; private set; }
@@ -45,11 +46,12 @@ namespace Brarovo.Card.Domain.DAL
 
         public virtual IRepository<T> GetRepository<T>() where T : class, IEntity
         {
-            return (IRepository<T>) repositories.GetOrAdd(typeof (T), type => new Repository<T>(sessionManager));
+            return (IRepository<T>) repositories.GetOrAdd(typeof (T), type => TransactedRepository.Create<IRepository<T>>(new Repository<T>(sessionManager), sessionManager));
         }
 
-        private TRepository Register<TRepository>(TRepository repository)
+        private TRepository Register<TRepository>(TRepository repository) where TRepository : class
         {
+            repository = TransactedRepository.Create(repository, sessionManager);
             foreach (var type in repository.GetType().GetInterfaces())
             {
                 if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof (IRepository<>))

@@ -14,7 +14,7 @@ using Brarovo.Card.Domain.BO.DB;
 namespace Brarovo.Card.Domain.DAL
 {
     /// <summary>
-    /// Сессии NHibernate на PostgreSQL: одна сессия на поток, общая для всех репозиториев
+    /// Сессии NHibernate на PostgreSQL: сессия потока живет одну транзакцию и общая для всех репозиториев
     /// </summary>
     public class SessionManager : ISessionManager
     {
@@ -81,31 +81,11 @@ namespace Brarovo.Card.Domain.DAL
         }
 
         /// <summary>
-        /// Сессия текущего потока
+        /// Сессия транзакции, идущей в текущем потоке
         /// </summary>
         public virtual ISession CurrentSession
         {
-            get
-            {
-                if (sessions.Value == null || !sessions.Value.IsOpen)
-                {
-                    sessions.Value = sessionFactory.OpenSession();
-                }
-                return sessions.Value;
-            }
-        }
-
-        /// <summary>
-        /// Закрывает сессию текущего потока; следующая операция откроет новую
-        /// </summary>
-        public virtual void CloseSession()
-        {
-            var session = sessions.Value;
-            sessions.Value = null;
-            if (session != null && session.IsOpen)
-            {
-                session.Close();
-            }
+            get { return sessions.Value; }
         }
 
         public virtual void ExecuteNativeUpdate(string query, params object[] parameters)
@@ -150,25 +130,26 @@ namespace Brarovo.Card.Domain.DAL
         }
 
         /// <summary>
-        /// Выполняет действие в транзакции с новой ревизией; внутри уже идущей транзакции присоединяется к ней.
-        /// При ошибке транзакция откатывается, а сессия закрывается.
+        /// Выполняет действие в транзакции с новой ревизией в новой сессии потока, которая закрывается с концом транзакции;
+        /// внутри уже идущей транзакции присоединяется к ней. При ошибке транзакция откатывается.
         /// </summary>
         public virtual TResult CallTransacted<TResult>(Func<ISession, TResult> action)
         {
-            var session = CurrentSession;
-            var current = session.GetCurrentTransaction();
-            if (current != null && current.IsActive)
+            if (sessions.Value != null)
             {
-                return action(session);
+                return action(sessions.Value);
             }
-            try
+            using (var session = sessionFactory.OpenSession())
             {
-                return CallInTransaction(session, action);
-            }
-            catch (Exception)
-            {
-                CloseSession();
-                throw;
+                sessions.Value = session;
+                try
+                {
+                    return CallInTransaction(session, action);
+                }
+                finally
+                {
+                    sessions.Value = null;
+                }
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using Brarovo.Card.Domain.BO;
@@ -67,16 +68,55 @@ namespace Brarovo.Card.Domain.Tests
             var response = Db.Call(() => service.UseService(build.Organization, build.Card, 100m, requestId));
             Assert.Equal(100m, response.OperationSum);
 
-            Manager.SessionManager.CloseSession();
             var request = Db.Call(() => Manager.Repositories.ServiceRequest.GetByClientRequestId(requestId));
             Assert.Equal(100m, request.Transactions.Single().Value);
             Assert.Equal(100m, Build.Balance((Accountable) request.Destination, build.Type));
             Assert.Equal(900m, Build.Balance((Accountable) request.Source, build.Type));
 
-            Db.Run(() => request.Abort());
+            Db.Run(() => Manager.GetById<ServiceRequest>(request.Id).Abort());
             Assert.Equal(0m, Build.Balance(Db.Reload(build.Card), build.Type));
             Assert.Equal(1000m, Build.Balance(Db.Reload(build.Organization), build.Type));
             Assert.Equal(ServiceRequestStatus.Aborted, Db.Reload(request).Status);
+        }
+
+        [Fact]
+        public void EachTransactionOfAPooledThreadReadsWhatOtherThreadsCommitted()
+        {
+            var build = new Build(1000, 100);
+            var pay = Db.Save(build, new TransferStrategy());
+            Action payTen = () => Db.Run(() => Manager.GetById<Service>(pay.Id).UseService(
+                Manager.GetById<Accountable>(build.Card.Id), Manager.GetById<Accountable>(build.Organization.Id), 10, Guid.NewGuid()));
+            Action<Action> onOtherThread = action =>
+            {
+                var thread = new Thread(() => action());
+                thread.Start();
+                thread.Join();
+            };
+            var work = new BlockingCollection<Action>();
+            var worker = new Thread(() =>
+            {
+                foreach (var action in work.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            worker.Start();
+            decimal read = 0;
+
+            onOtherThread(payTen);
+            using (var done = new SemaphoreSlim(0))
+            {
+                work.Add(() => read = Db.Call(() => Build.Balance(Manager.GetById<CardAccessor>(build.Card.Id), build.Type)));
+                work.Add(() => done.Release());
+                Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+                onOtherThread(payTen);
+                work.Add(payTen);
+                work.CompleteAdding();
+                worker.Join();
+            }
+
+            Assert.Equal(90m, read);
+            Assert.Equal(70m, Build.Balance(Db.Reload(build.Card), build.Type));
         }
 
         [Fact]

@@ -36,11 +36,10 @@ namespace Brarovo.Card.Domain.Tests
         }
 
         /// <summary>
-        /// Перечитывает сущность в новой сессии
+        /// Перечитывает сущность в новой транзакции
         /// </summary>
         public static T Reload<T>(T entity) where T : class, IEntity
         {
-            Manager.SessionManager.CloseSession();
             return Call(() => Manager.GetById<T>(entity.Id));
         }
 

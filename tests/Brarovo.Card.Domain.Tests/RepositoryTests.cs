@@ -19,7 +19,6 @@ namespace Brarovo.Card.Domain.Tests
 
         private static T Query<T>(Func<IRepositoryFactory, T> query)
         {
-            Db.Manager.SessionManager.CloseSession();
             return Db.Call(() => query(Repositories));
         }
 

@@ -19,7 +19,6 @@ namespace Brarovo.Card.Domain.Tests
 
         private static ServiceRequest Request(Guid clientRequestId)
         {
-            Db.Manager.SessionManager.CloseSession();
             return Db.Call(() => Db.Manager.Repositories.ServiceRequest.GetByClientRequestId(clientRequestId));
         }
 
