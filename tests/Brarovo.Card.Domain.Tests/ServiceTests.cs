@@ -141,10 +141,15 @@ namespace Brarovo.Card.Domain.Tests
         }
 
         [Fact]
-        public void InfoModeKeepsTheValueInsideLimitsAndOfflineRequestsRecordTheViolation()
+        public void InfoModeKeepsTheValueInsideLimitsAndOfflineRequestsRecordTheViolationAndGoThroughForDeletedParticipants()
         {
             var build = new Build(1000, 30, 0);
             var pay = Db.Save(build, new TransferStrategy());
+            var deleted = new Build(1000, 100);
+            var deletedPay = Db.Save(deleted, new TransferStrategy());
+            Assert.Null(Db.Delete(deleted.Card));
+            var refusal = Assert.Throws<BusinessProcessException>(() => Use(deletedPay, deleted.Card, deleted.Organization, 10));
+            Assert.Contains("удален. Невозможно", refusal.UserMessage);
             var info = new Build(1000, 30, 0);
             info.Card.GetActiveAccount(info.Type).Counters[0].InfoMode = true;
             var infoPay = Db.Save(info, new TransferStrategy());
@@ -156,7 +161,11 @@ namespace Brarovo.Card.Domain.Tests
             ServiceRequestContext.Instance.ServiceRequestType = ServiceRequestType.Offline;
             ServiceRequestContext.Instance.ExternalServiceRequest = new ExternalServiceRequest { ProcessingTime = DateTime.Now.AddMinutes(-5) };
             Use(pay, build.Card, build.Organization, 100);
+            Use(deletedPay, deleted.Card, deleted.Organization, 10);
             ServiceRequestContext.Instance.Clear();
+
+            Assert.Equal(90m, Build.Balance(Db.Reload(deleted.Card), deleted.Type));
+            Assert.Equal(1010m, Build.Balance(Db.Reload(deleted.Organization), deleted.Type));
 
             Assert.Equal(-70m, Build.Balance(Db.Reload(build.Card), build.Type));
             var violation = Db.Call(() => Db.Manager.GetAll<Event>()).Single(e => e.Card == build.Card.Id);

@@ -224,7 +224,7 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new ArgumentNullException("destination");
             }
-            if (source.IsDeleted || destination.IsDeleted)
+            if (ServiceRequestContext.Instance.ServiceRequestType != ServiceRequestType.Offline && (source.IsDeleted || destination.IsDeleted))
             {
                 var deleted = source.IsDeleted ? source : destination;
                 throw new BusinessProcessException(
