@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Card.Domain.BO;
 using Brarovo.Card.Domain.Exceptions;
@@ -24,7 +25,7 @@ namespace Brarovo.Card.Domain.Tests
         }
 
         [Fact]
-        public void CardIsUpdatedFromItsTemplateKeepingTheSavedCounterValueOutsideImport()
+        public void CardIsUpdatedFromItsTemplateKeepingTheSavedCounterValueOnImport()
         {
             var build = new Build(1000, 30);
             Db.Save(build);
@@ -33,7 +34,7 @@ namespace Brarovo.Card.Domain.Tests
             var card = Db.Reload(build.Card);
             var counter = card.GetActiveAccount(build.Type).GetActiveCounters().Single();
             Assert.Equal("Новый 999", card.Number);
-            Assert.Equal(30m, counter.CounterValue);
+            Assert.Equal(999m, counter.CounterValue);
             Assert.Equal(500m, ((LimitsValidator) counter.GetActiveValidators().Single()).MaxValue);
             Assert.Equal(IntervalType.Month, ((SimplePeriodControl) counter.GetActivePeriodControl()).IntervalType);
 
@@ -46,7 +47,8 @@ namespace Brarovo.Card.Domain.Tests
             {
                 EntitiesUpdateContext.Instance.Clear();
             }
-            Assert.Equal(777m, Build.Balance(Db.Reload(build.Card), build.Type));
+            Assert.Equal("Новый 777", Db.Reload(build.Card).Number);
+            Assert.Equal(999m, Build.Balance(Db.Reload(build.Card), build.Type));
             Assert.Single(Db.Reload(build.Card).GetActiveAccount(build.Type).GetActiveCounters().Single().GetActiveValidators());
         }
 
@@ -99,6 +101,10 @@ namespace Brarovo.Card.Domain.Tests
             var savedTask = Db.Reload(task);
             Assert.Equal(5m, savedTask.Value);
             Assert.Equal(CountersUtil.GetNextDate(IntervalType.Week, DateTime.Now), savedTask.NextExecution);
+
+            var map = new Dictionary<Organization, AccountType> { { build.Organization, build.Type } };
+            Assert.Same(build.Type, Db.Manager.UpdateEntitiesDictionary(map, null).Single());
+            Assert.Empty(map);
         }
     }
 }

@@ -85,9 +85,12 @@ namespace Brarovo.Card.Domain.Tests
         public void TransferAndBonusTransactionsAreCountedOntoBothAccounts()
         {
             var build = new Build(1000, 0);
+            var everyItem = new AccountCounter("Оборот", null, 0);
+            build.Card.GetActiveAccount(build.Type).Counters.Add(everyItem);
             Count(build.Strategy(new TransferStrategy()).Execute(build.Organization, build.Card, 100m));
             Assert.Equal(900m, build.OrganizationBalance);
             Assert.Equal(100m, build.CardBalance);
+            Assert.Equal(100m, everyItem.CounterValue);
 
             var bonus = build.Strategy(new BonusTransferStrategy { Percent = 5 });
             var transaction = bonus.Execute(build.Organization, build.Card, 1000m);

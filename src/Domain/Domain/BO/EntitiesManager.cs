@@ -298,7 +298,7 @@ namespace Brarovo.Card.Domain.BO
 
             if (newEntitiesDict == null)
             {
-                var deletedEntities = oldEntitiesDict.Values;
+                var deletedEntities = new List<TValue>(oldEntitiesDict.Values);
                 oldEntitiesDict.Clear();
                 return deletedEntities;
             }

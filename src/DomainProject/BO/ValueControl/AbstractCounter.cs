@@ -160,7 +160,7 @@ namespace Brarovo.Card.Domain.BO
     /// <returns></returns>
     public virtual bool IsApplicable(string item)
     {
-      if (filterItems == null)
+      if (filterItems == null || filterItems.Count == 0)
       {
         // NOTE: это нужно для того, чтобы списки айтемов могли быть пустыми и были подходящими для всех айтемов.
         return true;
@@ -544,7 +544,7 @@ namespace Brarovo.Card.Domain.BO
       // Значение счетчика не трогаем, так как записи приходят 
       // из обменного модуля и при их добавлении/обновлении актера 
       // в базе может уже быть сохраненное значение счетчика.
-      var skipValue = EntitiesUpdateContext.Instance.EntitiesUpdateType != EntitiesUpdateType.EntitiesImport 
+      var skipValue = EntitiesUpdateContext.Instance.EntitiesUpdateType == EntitiesUpdateType.EntitiesImport 
         && Id != Guid.Empty;
       counterTemplate.SimpleFieldsFill(this, skipValue);
       periodControl = EntitiesManager.GetUpdatedEntityWithRemove(periodControl, counterTemplate.periodControl);
