@@ -94,20 +94,20 @@ namespace Brarovo.Card.Domain.Tests
         [Fact]
         public void ReportParametersAreClonedWithTheirFilters()
         {
-            var turnover = new CardTurnoverReport(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)) { GroupByCards = true, ShowOnlyUsedCards = true };
+            var turnover = new CardTurnoverReport(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)) { GroupByCards = true, ShowOnlyUsedCards = true, IncludeDeletedCards = true };
             turnover.ServicesFilter.Add(Guid.NewGuid());
             turnover.CardTypesFilter.Add(Guid.NewGuid());
             var turnoverClone = turnover.Clone();
             Assert.Equal(turnover.DateTo, turnoverClone.DateTo);
-            Assert.True(turnoverClone.GroupByCards && turnoverClone.ShowOnlyUsedCards);
+            Assert.True(turnoverClone.GroupByCards && turnoverClone.ShowOnlyUsedCards && turnoverClone.IncludeDeletedCards);
             Assert.Equal(turnover.ServicesFilter, turnoverClone.ServicesFilter);
             Assert.NotSame(turnover.CardTypesFilter, turnoverClone.CardTypesFilter);
             Assert.Equal(turnover.CardTypesFilter, turnoverClone.CardTypesFilter);
 
-            var operations = new CardOperationTurnoverReport(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)) { SkipBalanceBeforeOperation = true };
+            var operations = new CardOperationTurnoverReport(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)) { SkipBalanceBeforeOperation = true, IncludeDeletedCards = true, CalculateInitialBalances = true };
             operations.CardsFilter.Add(Guid.NewGuid());
             var operationsClone = operations.Clone();
-            Assert.True(operationsClone.SkipBalanceBeforeOperation);
+            Assert.True(operationsClone.SkipBalanceBeforeOperation && operationsClone.IncludeDeletedCards && operationsClone.CalculateInitialBalances);
             Assert.Equal(operations.CardsFilter, operationsClone.CardsFilter);
             Assert.Equal(operations.DateFrom, operationsClone.DateFrom);
         }

@@ -33,7 +33,8 @@ namespace Brarovo.Card.Domain.BO
         {
             var report = new CardTurnoverReport(DateFrom, DateTo)
             {
-                GroupByCards = GroupByCards, GroupByOrganizations = GroupByOrganizations, ShowOnlyUsedCards = ShowOnlyUsedCards
+                GroupByCards = GroupByCards, GroupByOrganizations = GroupByOrganizations, ShowOnlyUsedCards = ShowOnlyUsedCards,
+                IncludeDeletedCards = IncludeDeletedCards
             };
             report.CardTypesFilter.AddRange(CardTypesFilter);
             report.OrganizationsFilter.AddRange(OrganizationsFilter);

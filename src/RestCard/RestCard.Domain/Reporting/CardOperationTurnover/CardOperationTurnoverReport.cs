@@ -61,6 +61,8 @@ namespace Brarovo.Card.Domain.Reporting.CardOperationTurnover
             report.ServicesFilter.AddRange(ServicesFilter);
             report.CardsFilter.AddRange(CardsFilter);
             report.SkipBalanceBeforeOperation = SkipBalanceBeforeOperation;
+            report.IncludeDeletedCards = IncludeDeletedCards;
+            report.CalculateInitialBalances = CalculateInitialBalances;
             return report;
         }
     }
