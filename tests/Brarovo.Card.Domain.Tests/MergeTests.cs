@@ -47,9 +47,10 @@ namespace Brarovo.Card.Domain.Tests
             {
                 EntitiesUpdateContext.Instance.Clear();
             }
-            Assert.Equal("Новый 777", Db.Reload(build.Card).Number);
-            Assert.Equal(999m, Build.Balance(Db.Reload(build.Card), build.Type));
-            Assert.Single(Db.Reload(build.Card).GetActiveAccount(build.Type).GetActiveCounters().Single().GetActiveValidators());
+            var imported = Db.Reload(build.Card);
+            Assert.Equal("Новый 777", imported.Number);
+            Assert.Equal(999m, Build.Balance(imported, build.Type));
+            Assert.Single(imported.GetActiveAccount(build.Type).GetActiveCounters().Single().GetActiveValidators());
         }
 
         [Fact]
