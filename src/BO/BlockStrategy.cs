@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+
+namespace Brarovo.Card.Domain.BO
+{
+	public class BlockStrategy : ChangeActivityStatusStrategy
+	{
+		public override string GetCode()
+		{
+			return "BlockStrategy";
+		}
+
+		protected override ActivityStatus GetNewStatus()
+		{
+			return ActivityStatus.Deactivated;
+		}
+
+		protected override ActivityStatus GetAbortStatus()
+		{
+			return ActivityStatus.Active;
+		}
+
+		protected override ICollection<ActivityStatus> GetTransitionAllowedStatuses()
+		{
+			var statuses = new[] {default(ActivityStatus)};
+			return statuses;
+		}
+
+		protected override ICollection<ActivityStatus> GetAbortAllowedStatuses()
+		{
+			var statuses = new[] {ActivityStatus.Deactivated};
+			return statuses;
+		}
+
+		protected override void StatusChanged(Accessor accessor, ServiceRequestTransaction transaction)
+		{
+			accessor.WhenBlocked = transaction.Time;
+		}
+	}
+}
