@@ -24,7 +24,7 @@ namespace Brarovo.Card.Domain.BO
             externalId = external;
             this.activity = activity;
             this.activationDate = activationDate;
-            this.group = @group;
+            this.group = group;
             this.owner = owner;
         }
 

@@ -21,14 +21,12 @@ namespace Brarovo.Card.Domain.BO
 
 		protected override ICollection<ActivityStatus> GetTransitionAllowedStatuses()
 		{
-			var statuses = new[] {default(ActivityStatus)};
-			return statuses;
+			return new[] {ActivityStatus.Active};
 		}
 
 		protected override ICollection<ActivityStatus> GetAbortAllowedStatuses()
 		{
-			var statuses = new[] {ActivityStatus.Deactivated};
-			return statuses;
+			return new[] {ActivityStatus.Deactivated};
 		}
 
 		protected override void StatusChanged(Accessor accessor, ServiceRequestTransaction transaction)

@@ -533,8 +533,7 @@ namespace Brarovo.Card.Domain.BO
 
         protected virtual bool EntityExistsInDb<T>(T entity) where T : class, IEntity
         {
-            var emptyId = Guid.Empty;
-            if (emptyId.Equals(entity.Id))
+            if (Guid.Empty.Equals(entity.Id))
                 return false;
             var repo = GetRepository<T>();
             return repo.Exists(entity.GetType(), entity.Id);

@@ -34,7 +34,6 @@ namespace Brarovo.Card.Domain.BO
             {
                 throw new BusinessProcessException("Context is already initialized");
             }
-            currentRevision = revision;
             initialized = true;
             currentRevision = revision + 1L;
         }

@@ -4,7 +4,7 @@ namespace Brarovo.Card.Domain.BO
 {
     public interface IValuesRetrievable
     {
-		System.Collections.Generic.IDictionary<string, string> GetValuesDictionary();
-		System.Collections.Generic.IDictionary<string, string> GetValuesDictionary(string format);
+		IDictionary<string, string> GetValuesDictionary();
+		IDictionary<string, string> GetValuesDictionary(string format);
     }
 }

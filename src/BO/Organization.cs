@@ -71,14 +71,14 @@ namespace Brarovo.Card.Domain.BO
 
         public override bool Equals(object obj)
         {
-            var sup = obj as Organization;
+            var organization = obj as Organization;
 
-            if (sup == null)
+            if (organization == null)
             {
                 return false;
             }
 
-            return Id.Equals(sup.Id);
+            return Id.Equals(organization.Id);
         }
 
         public override string ToString()
@@ -103,11 +103,11 @@ namespace Brarovo.Card.Domain.BO
         public override void Update(IUpdatable template)
         {
             base.Update(template);
-            var temporary = ValidateClass<Organization>(template);
-            if (!ReferenceEquals(this, temporary))
+            var organizationTemplate = ValidateClass<Organization>(template);
+            if (!ReferenceEquals(this, organizationTemplate))
             {
-                name = temporary.name;
-                externalId = temporary.externalId;
+                name = organizationTemplate.name;
+                externalId = organizationTemplate.externalId;
             }
         }
     }

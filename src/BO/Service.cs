@@ -477,15 +477,15 @@ namespace Brarovo.Card.Domain.BO
             var comment = templateItem.EnableComment ? templateItem.Comment : null;
             if (counter != null)
             {
-                var decimal64 = valueRetriever.GetValue(counter, initialValue);
-                if (decimal64 != null)
+                var value = valueRetriever.GetValue(counter, initialValue);
+                if (value != null)
                 {
                     result.Add(new ServiceResponseBlock()
                         {
                             Name = name,
                             Position = templateItem.Position,
                             Comment = comment,
-                            Value = decimal64.Value
+                            Value = value.Value
                         });
                 }
             }

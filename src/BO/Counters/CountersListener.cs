@@ -4,7 +4,7 @@ namespace Brarovo.Card.Domain.BO {
     public class CountersListener : IServiceListener {
 
         public virtual void FireBeforeServiceExecuted(ServiceEvent serviceEvent) {
-            var value = new decimal(1);
+            var value = 1m;
             var source = serviceEvent.Source;
             if (source != null) {
                 foreach (var counter in source.GetActiveCounters()) {
@@ -20,7 +20,7 @@ namespace Brarovo.Card.Domain.BO {
         }
 
         public virtual void FireBeforeServiceAborted(ServiceEvent serviceEvent) {
-            var value = new decimal(-1);
+            var value = -1m;
             var source = serviceEvent.Source;
             if (source != null) {
                 foreach (var counter in source.GetActiveCounters()) {

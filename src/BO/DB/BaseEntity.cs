@@ -125,7 +125,7 @@ namespace Brarovo.Card.Domain.BO.DB
             }
 
             deleted = delete;
-            WhenDeleted = delete ? DateTime.Now : new DateTime?();
+            WhenDeleted = delete ? DateTime.Now : (DateTime?)null;
 
             SaveOrUpdate();
         }

@@ -9,7 +9,7 @@ namespace Brarovo.Card.Domain.BO
 
         public override decimal? GetValue(decimal? minLimit, decimal? maxLimit, decimal currentValue)
         {
-            return maxLimit != null ? maxLimit.Value - currentValue : null as decimal?;
+            return maxLimit != null ? maxLimit.Value - currentValue : (decimal?)null;
         }
 
         public override ValueRetrieverType GetRetrieverType()

@@ -516,9 +516,9 @@ namespace Brarovo.Card.Domain.BO
       var newCollection = validators == null ? null : new List<AbstractValidator>();
       if (newCollection != null)
       {
-        foreach (var dictionaryCounter in validators)
+        foreach (var validator in validators)
         {
-          newCollection.Add(dictionaryCounter.Clone());
+          newCollection.Add(validator.Clone());
         }
       }
       destination.validators = newCollection;

@@ -84,7 +84,7 @@ namespace Brarovo.Card.Domain.BO
     {
       base.Update(template);
       var cronPeriodControlTemplate = this.ValidateClass(template);
-      ((CronPeriodControl)template).SimpleFieldsFill(this);
+      cronPeriodControlTemplate.SimpleFieldsFill(this);
     }
   }
 }

@@ -90,7 +90,7 @@ namespace Brarovo.Card.Domain.BO
 
 			decimal? min = isMin ? limit : expectedValue;
 			decimal? max = isMin ? expectedValue : limit;
-			return (min.GetValueOrDefault() <= max.GetValueOrDefault()) && min.HasValue && max.HasValue;
+			return min <= max;
 		}
 
 		public override AbstractValidator Clone()
