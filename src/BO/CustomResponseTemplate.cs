@@ -78,12 +78,12 @@ namespace Brarovo.Card.Domain.BO
 
 		public override bool Equals(object obj)
 		{
-			CustomResponseTemplate op = obj as CustomResponseTemplate;
-			if (op == null)
+			CustomResponseTemplate template = obj as CustomResponseTemplate;
+			if (template == null)
 			{
 				return false;
 			}
-			return id.Equals(op.id);
+			return id.Equals(template.id);
 		}
 
 		#endregion
