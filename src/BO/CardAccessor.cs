@@ -52,7 +52,7 @@ namespace Brarovo.Card.Domain.BO
         public override IEnumerable<AbstractValidator> GetAdditionalValidators(string counterCode)
         {
             var validators = GetAdditionalValidators();
-            if (validators == null || validators.Count == 0 || !validators.ContainsKey(counterCode))
+            if (counterCode == null || validators == null || validators.Count == 0 || !validators.ContainsKey(counterCode))
             {
                 return null;
             }
@@ -78,7 +78,7 @@ namespace Brarovo.Card.Domain.BO
                                                                                        string counterCode)
         {
             var accountsValidators = GetAdditionalAccountsValidators(accountType);
-            if (accountsValidators == null || accountsValidators.Count == 0 ||
+            if (counterCode == null || accountsValidators == null || accountsValidators.Count == 0 ||
                 !accountsValidators.ContainsKey(counterCode))
             {
                 return null;
@@ -118,7 +118,7 @@ namespace Brarovo.Card.Domain.BO
                 new Dictionary<string, IEnumerable<AbstractValidator>>();
             foreach (var counter in counters)
             {
-                if (!validators.ContainsKey(counter.Code))
+                if (counter.Code != null && !validators.ContainsKey(counter.Code))
                 {
                     validators.Add(counter.Code, counter.GetActiveValidators());
                 }

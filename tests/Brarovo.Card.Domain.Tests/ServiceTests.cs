@@ -181,6 +181,10 @@ namespace Brarovo.Card.Domain.Tests
             var build = new Build(1000, 0);
             var group = new AccessorGroup { Name = "Шаблон " + Guid.NewGuid() };
             group.Template.AddAccount(build.Account(0, 0));
+            group.Template.Counters.Add(new AccountableCounter("Visits", null, 0));
+            group.Template.Counters.Add(new AccountableCounter(null, null, 0));
+            build.Card.Counters.Add(new AccountableCounter(null, null, 0));
+            build.Card.GetActiveAccount(build.Type).Counters.Add(new AccountCounter(null, null, 0));
             build.Group = group;
             build.Card.Group = group;
             build.Card.UseParentValidators = true;
